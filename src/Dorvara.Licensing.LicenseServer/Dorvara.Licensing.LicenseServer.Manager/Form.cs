@@ -32,7 +32,6 @@ namespace Dorvara.Licensing.LicenseServer.Manager
 		{
 			currentSessionsListView.Enabled = enable;
 			licensesListView.Enabled = enable;
-			refreshButton.Enabled = enable;
 		}
 
 		private void endSessionButton_Click(object sender, EventArgs e)
@@ -154,14 +153,14 @@ namespace Dorvara.Licensing.LicenseServer.Manager
 
 				licensesListView.Items.Add(item);
 
-				if (selectedProjectName != null && selectedProjectName == item.Text)
-				{
-					item.Selected = true;
-				}
-
 				if (infoPair.Value.ActiveIps.Count > 0)
 				{
 					sessions.Add(infoPair.Key, infoPair.Value.ActiveIps);
+				}
+
+				if (selectedProjectName != null && selectedProjectName == item.Text)
+				{
+					item.Selected = true;
 				}
 			}
 		}
