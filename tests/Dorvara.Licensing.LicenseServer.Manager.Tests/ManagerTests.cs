@@ -16,7 +16,7 @@ namespace Dorvara.Licensing.LicenseServer.Manager.Tests
 	{
 		private const string SessionsInfo = "2:proj.a:5:2027-01-31:proj.b:3:2027-06-30:1:proj.a:2:10.1.1.5:10.1.1.6";
 
-		// A license server on 127.0.0.1 that takes one connection an answer, keeps each request and answers in Base64.
+		// A license server on 127.0.0.1 that takes one connection per answer, keeps each request and answers in Base64.
 		private static Task<List<string>> Serve(params string[] answers)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 39373);
