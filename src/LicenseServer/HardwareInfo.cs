@@ -92,7 +92,7 @@ namespace Dorvara.Licensing.LicenseServer
 						return "Missing " + monoPath;
 
 					process.StartInfo.FileName = monoPath;
-					process.StartInfo.Arguments = filePath + " " + arguments;
+					process.StartInfo.Arguments = "\"" + filePath + "\" " + arguments;
 					process.StartInfo.UseShellExecute = false;
 					var dynamicLibPathName = Os == OsType.MacOs ? "DYLD_LIBRARY_PATH" : "LD_LIBRARY_PATH";
 					var dynamicMonoLibPath = System.IO.Path.Combine(monoRoot, "lib");

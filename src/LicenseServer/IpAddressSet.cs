@@ -78,8 +78,13 @@ namespace Dorvara.Licensing.LicenseServer
 				return 
 					MatchesProductName(productName) && 
 					parts != null &&
-					parts.Zip(PartsLow, (actual, expected) => expected <= actual).All(b => b) &&
-					parts.Zip(PartsHigh, (actual, expected) => actual <= expected).All(b => b);
+					Number(PartsLow) <= Number(parts) &&
+					Number(parts) <= Number(PartsHigh);
+			}
+
+			static long Number(int[] parts)
+			{
+				return parts.Aggregate(0L, (number, part) => number * 256 + part);
 			}
 		}
 

@@ -95,9 +95,9 @@ namespace Dorvara.Licensing.LicenseServer
 						int bytesRead;
 						while( (bytesRead = networkStream.Read(data, 0, data.Length)) != 0)
 						{
-							var response = Encoding.UTF8.GetString(data, 0, bytesRead);
-							information += Encoding.UTF8.GetString(Convert.FromBase64String(response));
+							information += Encoding.UTF8.GetString(data, 0, bytesRead);
 						}
+						information = Encoding.UTF8.GetString(Convert.FromBase64String(information));
 					}
 					catch (IOException ex)
 					{
@@ -186,7 +186,7 @@ namespace Dorvara.Licensing.LicenseServer
 		{
 			if (HardwareInfo.Os == HardwareInfo.OsType.Linux)
 			{
-				// .Net Core doesn't support some root certificates
+				// .Net Core doesn't support some root certificates, but a certificate is only taken when its chain and name check out
 				ServicePointManager.ServerCertificateValidationCallback = RemoteCertificateValidationCallback;
 			}
 		}
@@ -194,9 +194,6 @@ namespace Dorvara.Licensing.LicenseServer
 		static bool RemoteCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
 		{
 			if (sslPolicyErrors == SslPolicyErrors.None)
-				return true;
-
-			if (certificate.Subject.Contains("dorvara.example"))
 				return true;
 
 			return false;

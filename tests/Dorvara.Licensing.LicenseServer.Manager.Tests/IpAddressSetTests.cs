@@ -24,6 +24,7 @@ namespace Dorvara.Licensing.LicenseServer.Manager.Tests
 		{
 			Assert.True(IpAddressSet.IsAllowed(new[] { "10.0.0.1 - 10.0.0.9" }, None, "10.0.0.5", "proj.b"));
 			Assert.False(IpAddressSet.IsAllowed(new[] { "10.0.0.1 - 10.0.0.9" }, None, "10.0.0.10", "proj.b"));
+			Assert.True(IpAddressSet.IsAllowed(new[] { "10.0.5.0 - 10.1.2.255" }, None, "10.0.9.1", "proj.b"));
 			Assert.True(IpAddressSet.IsAllowed(new[] { "10.0.0.1-10.0.0.9 proj.a" }, None, "10.0.0.5", "proj.a"));
 			Assert.False(IpAddressSet.IsAllowed(new[] { "10.0.0.1-10.0.0.9 proj.a" }, None, "10.0.0.5", "proj.b"));
 		}

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
@@ -16,7 +17,7 @@ namespace Dorvara.Licensing.LicenseServer.Manager.Tests
 	{
 		private const string SessionsInfo = "2:proj.a:5:2027-01-31:proj.b:3:2027-06-30:1:proj.a:2:10.1.1.5:10.1.1.6";
 
-		// A license server on 127.0.0.1 that takes one connection per answer, keeps each request and answers in Base64.
+		// A license server on 127.0.0.1 that takes one connection per answer, keeps each request and answers in Base64, in two pieces.
 		private static Task<List<string>> Serve(params string[] answers)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 39373);
@@ -34,7 +35,9 @@ namespace Dorvara.Licensing.LicenseServer.Manager.Tests
 							var buffer = new byte[4096];
 							requests.Add(Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
 							byte[] bytes = Encoding.UTF8.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(answer)));
-							stream.Write(bytes, 0, bytes.Length);
+							stream.Write(bytes, 0, 5);
+							Thread.Sleep(100);
+							stream.Write(bytes, 5, bytes.Length - 5);
 						}
 					}
 				}
@@ -110,7 +113,8 @@ namespace Dorvara.Licensing.LicenseServer.Manager.Tests
 		[Fact]
 		public void WindowEndsSelectedSessionAndListsTheRest()
 		{
-			Task<List<string>> server = Serve(SessionsInfo, "success", SessionsInfo.Replace("1:proj.a:2:10.1.1.5:10.1.1.6", "1:proj.a:1:10.1.1.6"));
+			string rest = SessionsInfo.Replace("1:proj.a:2:10.1.1.5:10.1.1.6", "1:proj.a:1:10.1.1.6");
+			Task<List<string>> server = Serve(SessionsInfo, "success", rest, rest);
 			using (var form = new DorvaraLicenseServerManager())
 			{
 				form.Show();
@@ -120,12 +124,22 @@ namespace Dorvara.Licensing.LicenseServer.Manager.Tests
 				((Button)form.Controls.Find("refreshButton", true)[0]).PerformClick();
 				licenses.Items[0].Selected = true;
 				sessions.Items[0].Selected = true;
-				((Button)form.Controls.Find("endSessionButton", true)[0]).PerformClick();
+				var endSession = (Button)form.Controls.Find("endSessionButton", true)[0];
+				endSession.PerformClick();
 
-				Assert.True(server.Wait(5000));
-				Assert.StartsWith("endSession:proj.a:10.1.1.5:", server.Result[1]);
 				Assert.Equal("proj.a", licenses.SelectedItems[0].Text);
 				Assert.Equal(new[] { "10.1.1.6" }, sessions.Items.Cast<ListViewItem>().Select(item => item.Text));
+
+				// Refresh, or another license, refills the sessions with none selected, so there is no session to end.
+				sessions.Items[0].Selected = true;
+				Assert.True(endSession.Enabled);
+				((Button)form.Controls.Find("refreshButton", true)[0]).PerformClick();
+				Assert.False(endSession.Enabled);
+				sessions.Items[0].Selected = true;
+				licenses.Items[1].Selected = true;
+				Assert.False(endSession.Enabled);
+				Assert.True(server.Wait(5000));
+				Assert.StartsWith("endSession:proj.a:10.1.1.5:", server.Result[1]);
 			}
 		}
 	}

@@ -97,15 +97,13 @@ namespace Dorvara.Licensing.LicenseServer.Manager
 							int byteCount;
 							while ((byteCount = networkStream.Read(readBuffer, 0, readBuffer.Length)) != 0)
 							{
-								responseString += 
-									// Here we use a straight UTF8 encoding, only the server program uses crazy hack encoding
-									Encoding.UTF8.GetString(
-									// Yep, we convert from base 64 string to byte array
-									Convert.FromBase64String(
-									// Here we use a straight UTF8 encoding, only the server program uses crazy hack encoding
-									Encoding.UTF8.GetString(readBuffer, 0, byteCount)
-									));
+								responseString += Encoding.UTF8.GetString(readBuffer, 0, byteCount);
 							}
+							responseString =
+								// Here we use a straight UTF8 encoding, only the server program uses crazy hack encoding
+								Encoding.UTF8.GetString(
+								// Yep, we convert from base 64 string to byte array
+								Convert.FromBase64String(responseString));
 						}
 						catch (IOException ex)
 						{
@@ -143,6 +141,7 @@ namespace Dorvara.Licensing.LicenseServer.Manager
 
 			licensesListView.Items.Clear();
 			currentSessionsListView.Items.Clear();
+			endSessionButton.Enabled = false;
 			sessions.Clear();
 
 			foreach (KeyValuePair<string, Tools.ProjectInfo> infoPair in info)
@@ -168,6 +167,7 @@ namespace Dorvara.Licensing.LicenseServer.Manager
 		private void UpdateCurrentSessionsListView(string projectNameToDisplay)
 		{
 			currentSessionsListView.Items.Clear();
+			endSessionButton.Enabled = false;
 
 			if (!sessions.ContainsKey(projectNameToDisplay))
 			{

@@ -163,15 +163,13 @@ Flags:
 							int byteCount;
 							while ((byteCount = networkStream.Read(readBuffer, 0, readBuffer.Length)) != 0)
 							{
-								responseString +=
-									// Here we use a straight UTF8 encoding, only the server program uses crazy hack encoding
-									Encoding.UTF8.GetString(
-									// Yep, we convert from base 64 string to byte array
-									Convert.FromBase64String(
-									// Here we use a straight UTF8 encoding, only the server program uses crazy hack encoding
-									Encoding.UTF8.GetString(readBuffer, 0, byteCount)
-									));
+								responseString += Encoding.UTF8.GetString(readBuffer, 0, byteCount);
 							}
+							responseString =
+								// Here we use a straight UTF8 encoding, only the server program uses crazy hack encoding
+								Encoding.UTF8.GetString(
+								// Yep, we convert from base 64 string to byte array
+								Convert.FromBase64String(responseString));
 						}
 						catch (IOException)
 						{

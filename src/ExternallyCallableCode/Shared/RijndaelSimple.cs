@@ -52,14 +52,16 @@ internal class RijndaelSimple
 		Aes symmetricKey = Aes.Create();
 		symmetricKey.Mode = CipherMode.CBC;
 		ICryptoTransform decryptor = symmetricKey.CreateDecryptor(keyBytes, initVectorBytes);
-		int decryptedByteCount;
+		int decryptedByteCount = 0;
+		int byteCount;
 		byte[] plainTextBytes = new byte[cipherTextBytes.Length];
 
 		using (MemoryStream memoryStream = new MemoryStream(cipherTextBytes))
 		{
 			using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
 			{
-				decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+				while ((byteCount = cryptoStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+					decryptedByteCount += byteCount;
 				memoryStream.Close();
 				cryptoStream.Close();
 			}
