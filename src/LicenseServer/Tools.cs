@@ -97,7 +97,7 @@ namespace Dorvara.Licensing.LicenseServer
 						{
 							information += Encoding.UTF8.GetString(data, 0, bytesRead);
 						}
-						information = Encoding.UTF8.GetString(Convert.FromBase64String(information));
+						information = Base64Decode(information);
 					}
 					catch (IOException ex)
 					{

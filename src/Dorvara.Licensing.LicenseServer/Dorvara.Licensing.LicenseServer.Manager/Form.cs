@@ -99,11 +99,7 @@ namespace Dorvara.Licensing.LicenseServer.Manager
 							{
 								responseString += Encoding.UTF8.GetString(readBuffer, 0, byteCount);
 							}
-							responseString =
-								// Here we use a straight UTF8 encoding, only the server program uses crazy hack encoding
-								Encoding.UTF8.GetString(
-								// Yep, we convert from base 64 string to byte array
-								Convert.FromBase64String(responseString));
+							responseString = Tools.Base64Decode(responseString);
 						}
 						catch (IOException ex)
 						{
