@@ -64,7 +64,7 @@ namespace Dorvara.Licensing.LicenseServer
 			{
 				return MatchesProductName(productName) &&
 				       parts != null                   &&
-				       Parts.Zip(parts, (expected, actual) => expected == -1 || expected == actual).All(b => b);
+				       Parts.Zip(parts, (expected, actual) => expected == Wildcard || expected == actual).All(b => b);
 			}
 		}
 
@@ -134,12 +134,12 @@ namespace Dorvara.Licensing.LicenseServer
 			var rangeMatcher    = Regex.Match(text, IpAddressRangeAndProductPattern);
 			if (rangeMatcher.Success)
 			{
-				var parts = ParseIpAddress(rangeMatcher.Groups[1].Value, SingleIpAddressPattern, out _);
-				var parts2 = ParseIpAddress(rangeMatcher.Groups[6].Value, SingleIpAddressPattern, out _);
-				if (parts == null || parts2 == null)
+				var partsLow = ParseIpAddress(rangeMatcher.Groups[1].Value, SingleIpAddressPattern, out _);
+				var partsHigh = ParseIpAddress(rangeMatcher.Groups[6].Value, SingleIpAddressPattern, out _);
+				if (partsLow == null || partsHigh == null)
 					return new Set[0];
 
-				return new Set[] { new Range { PartsLow = parts, PartsHigh = parts2, ProductName = (rangeMatcher.Groups.Count == 12) ? rangeMatcher.Groups[11].Value :  null } };
+				return new Set[] { new Range { PartsLow = partsLow, PartsHigh = partsHigh, ProductName = (rangeMatcher.Groups.Count == 12) ? rangeMatcher.Groups[11].Value :  null } };
 			}
 
 			var maskParts       = ParseIpAddress(text, MaskAndProductPattern, out var productName);
