@@ -153,7 +153,7 @@ Flags:
 					// Here we use a straight UTF8 encoding, only the server program uses crazy hack encoding
 					using (var stringStreamWriter = new StreamWriter(networkStream))
 					{
-						stringStreamWriter.Write("requestUpdate");
+						stringStreamWriter.Write(Constants.RequestUpdateMessageHeader);
 						stringStreamWriter.Flush();
 
 						byte[] readBuffer = new byte[500];
