@@ -119,11 +119,11 @@ namespace Dorvara.Licensing.LicenseServer.Manager
 		{
 			var result = Program.ReadSessionInfo(licenseServerIPTextBox.Text);
 
-			Tuple<string, string> resultString = result as Tuple<string, string>;
+			Tuple<string, string> error = result as Tuple<string, string>;
 
-			if (resultString != null)
+			if (error != null)
 			{
-				MessageBox.Show(resultString.Item1, resultString.Item2);
+				MessageBox.Show(error.Item1, error.Item2);
 				return false;
 			}
 

@@ -58,11 +58,11 @@ Flags:
 
 			object result = ReadSessionInfo(arguments[0]);
 
-			Tuple<string, string> resultString = result as Tuple<string, string>;
+			Tuple<string, string> error = result as Tuple<string, string>;
 
-			if (resultString != null)
+			if (error != null)
 			{
-				Console.WriteLine(resultString.Item1);
+				Console.WriteLine(error.Item1);
 				return;
 			}
 
