@@ -98,9 +98,9 @@ namespace Dorvara.Licensing.LicenseServer
 					var dynamicMonoLibPath = System.IO.Path.Combine(monoRoot, "lib");
 					if (process.StartInfo.EnvironmentVariables.ContainsKey(dynamicLibPathName))
 					{
-						var x = process.StartInfo.EnvironmentVariables[dynamicLibPathName];
-						if (x == null || !x.Contains(dynamicMonoLibPath))
-							process.StartInfo.EnvironmentVariables[dynamicLibPathName] = string.IsNullOrEmpty(x) ? dynamicMonoLibPath : x + ":" + dynamicMonoLibPath;
+						var libraryPath = process.StartInfo.EnvironmentVariables[dynamicLibPathName];
+						if (libraryPath == null || !libraryPath.Contains(dynamicMonoLibPath))
+							process.StartInfo.EnvironmentVariables[dynamicLibPathName] = string.IsNullOrEmpty(libraryPath) ? dynamicMonoLibPath : libraryPath + ":" + dynamicMonoLibPath;
 					}
 					else
 						process.StartInfo.EnvironmentVariables.Add(dynamicLibPathName, dynamicMonoLibPath);
