@@ -58,10 +58,10 @@ namespace Dorvara.Licensing.LicenseServer
 		internal static string Base64Decode(string data)
 		{
 			var decoder = new UTF8Encoding().GetDecoder();
-			var todecode_byte = Convert.FromBase64String(data);
-			var charCount = decoder.GetCharCount(todecode_byte, 0, todecode_byte.Length);
+			var bytes = Convert.FromBase64String(data);
+			var charCount = decoder.GetCharCount(bytes, 0, bytes.Length);
 			var decodedChar = new char[charCount];
-			decoder.GetChars(todecode_byte, 0, todecode_byte.Length, decodedChar, 0);
+			decoder.GetChars(bytes, 0, bytes.Length, decodedChar, 0);
 
 			return new string(decodedChar);
 		}
